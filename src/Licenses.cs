@@ -182,7 +182,7 @@ namespace NetLicenses
 			}
 			if (!markAsDeleted)
 			{
-				licenses->Keys.RemoveAll(stored => stored.info.deleted);
+				licenses->Keys.RemoveAll(stored => (uint)stored.info.packageId == packageId);
 			}
 		}
 
