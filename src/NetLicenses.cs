@@ -190,7 +190,6 @@ namespace NetLicenses
 			{
                 retVal = "Unknown package";
 			}
-            GC.KeepAlive(this);
             return retVal;
 		}
 
@@ -203,36 +202,26 @@ namespace NetLicenses
 			{
                 infix = " (" + payload + ")";					
 			}
-            String retVal = packageToString(package)+infix;
-            GC.KeepAlive(this);
-            return retVal;
+            return packageToString(package)+infix;
 		}
 
 		public String productToString(String product)
 		{
 			if(product == "rawsr")
 			{
-				String retVal = "Resusci Anne";
-                GC.KeepAlive(this);
-                return retVal;
+				return "Resusci Anne";
 			}
 			else if(product == "saps")
 			{
-                String retVal = "SimMan 3G";
-                GC.KeepAlive(this);
-                return retVal;
+                return "SimMan 3G";
             }
 			else if(product == "LLEAP")
 			{
-                String retVal = "LLEAP";
-                GC.KeepAlive(this);
-                return retVal;
+                return "LLEAP";
             }
 			else if(product == "AlsIA") 
 			{
-                String retVal = "ALS Instructor Application";
-                GC.KeepAlive(this);
-                return retVal;
+                return "ALS Instructor Application";
             }
 
 			// Unknown product codes are returned unchanged.
@@ -835,8 +824,6 @@ namespace NetLicenses
 		{
 			Dispose(true);
 			GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
-            return;
 		}
 	}
 }
