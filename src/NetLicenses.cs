@@ -234,13 +234,8 @@ namespace NetLicenses
 			// null afterwards so that a second close does nothing.
 			if(licenses != null)
 			{
-				NativeLicenseHandle* licensesRef = licenses;
-				{
-					NativeLicenseHandle* licensesof = licensesRef;
-					Licenses.delete_(licensesRef);
-
-					Licenses.operator_delete((void*)licensesof);
-				}
+				Licenses.delete_(licenses);
+				Licenses.operator_delete(licenses);
 				licenses = null;
 			}
 		}
