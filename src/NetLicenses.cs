@@ -84,7 +84,7 @@ namespace NetLicenses
 
 		// Filename for payloads
 		private static String simMan3ScenarioFilenameAllUsers = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)+ "\\SimSW\\payloads.txt";
-		private static String simMan3ScenarioFilenameAllUsersZalrevel1181 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)+ "\\Zalrevel Medical\\SimSW\\payloads.txt";
+		private static String simMan3ScenarioFilenameAllUsersZalrevel = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)+ "\\Zalrevel Medical\\SimSW\\payloads.txt";
 		// Zalrevel specific subfolder in registry. Note the registration code only can write to HKLM, i.e. all users.
 		private static String subkey = @"SOFTWARE\Zalrevel Medical\SimSW";
 		// Registry entries form update mechanism
